@@ -1,0 +1,9 @@
+namespace Dalrazo.Inyecciones.Modelos
+{
+    /// <summary>
+    ///     Módulo de la aplicación.
+    /// </summary>
+    public interface IModulo
+    {
+    }
+}
