@@ -121,7 +121,7 @@ namespace Dalrazo.Blazor.Aplicacion.Server
             var tiposQueNecesitanRegistro = 
                 BuscaEnsambladosConTiposDecoradosCon<ServicioAttribute>().ToArray()
                                                                          .SelectMany(p_ensamblado => 
-                                                                                         p_ensamblado.GetExportedTypes())
+                                                                                         { try { return p_ensamblado.GetExportedTypes(); } catch (ReflectionTypeLoadException ex) { return ex.Types.OfType<Type>(); } })
                                                                                          .Select(p_tipo => 
                                                                                          ( Tipo: p_tipo
                                                                                          , Atributos: p_tipo.GetCustomAttributes<ServicioAttribute>()))
@@ -220,7 +220,7 @@ namespace Dalrazo.Blazor.Aplicacion.Server
                 }
 
                 if (tipos is not null &&                    
-                    tipos.Any(p_tipo => p_tipo.GetCustomAttributes<T>().Any()))
+                    tipos.Any(p_tipo => p_tipo?.GetCustomAttributes<T>().Any() == true))
                     yield return ensamblado;
             }
         }
