@@ -201,7 +201,7 @@ namespace Dalrazo.Blazor.Aplicacion.Server
         /// <summary>
         ///     Busca ensamblados que contengan tipos que están decorados con el tipo de atributo pasado.
         /// </summary>
-        private static IEnumerable<System.Reflection.Assembly> BuscaEnsambladosConTiposDecoradosCon<T>() where T : Attribute
+        private static IEnumerable<Assembly> BuscaEnsambladosConTiposDecoradosCon<T>() where T : Attribute
         {
             var ensamblados = AppDomain.CurrentDomain.GetAssemblies().ToArray();
 
@@ -209,12 +209,12 @@ namespace Dalrazo.Blazor.Aplicacion.Server
             {
                 if (ensamblado.IsDynamic) continue;
 
-                System.Type[] tipos = null;
+                Type[] tipos = null;
                 try
                 {
                     tipos = ensamblado.GetExportedTypes();
                 }
-                catch (System.Reflection.ReflectionTypeLoadException ex)
+                catch (ReflectionTypeLoadException ex)
                 {
                     tipos = ex.Types;
                 }
