@@ -203,9 +203,7 @@ namespace Dalrazo.Blazor.Aplicacion.Server
         /// </summary>
         private static IEnumerable<Assembly> BuscaEnsambladosConTiposDecoradosCon<T>() where T : Attribute
         {
-            var ensamblados = AppDomain.CurrentDomain.GetAssemblies().ToArray();
-
-            foreach(var ensamblado in ensamblados)
+            foreach(var ensamblado in AppDomain.CurrentDomain.GetAssemblies())
             {
                 if (ensamblado.IsDynamic) continue;
 
